@@ -123,7 +123,7 @@ namespace VectorComm
                         }
                     }
 
-                    t0 = nowTicks;
+                    t0 = DateTime.Now.Ticks;
 
                     UInt64 payload64 = 0;
                     if (payload.Length <= 8)
