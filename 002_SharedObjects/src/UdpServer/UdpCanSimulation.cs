@@ -8,7 +8,7 @@ namespace SharedObjects.UdpServer
 {
     /// <summary>
     /// Simulates a CAN bus over UDP broadcast: each datagram is a 4-byte big-endian ID followed by
-    /// the payload, sent and received on the same port.
+    /// the payload, sent to broadcastAddress and received on the same port.
     /// </summary>
     public class UdpCanSimulation:ICanCommunicator
     {
@@ -18,13 +18,19 @@ namespace SharedObjects.UdpServer
         private bool doRun;
         private int port;
         public long frameSpacing { get; set; }
+        /// <summary>
+        /// Where send broadcasts to; 255.255.255.255 unless set
+        /// </summary>
+        public IPAddress broadcastAddress { get; set; }
 
         private IList<IDataReceiver> iDataReceiverList = new List<IDataReceiver>();
         public UdpCanSimulation(int port) 
         {
             this.port = port;
             ipep = new IPEndPoint(IPAddress.Any, port);
+            broadcastAddress = IPAddress.Broadcast;
             newsock = new UdpClient();
+            newsock.EnableBroadcast = true;
             //adding reusing of the port
             newsock.Client.SetSocketOption(SocketOptionLevel.Socket,
                                        SocketOptionName.ReuseAddress, true);
@@ -72,7 +78,7 @@ namespace SharedObjects.UdpServer
                 Array.Copy(payload, 0, s, 4, payload.Length);
                 // Sending to the broadcast address also delivers the frame back to this socket, so
                 // receivers get their own sends too.
-                IPEndPoint scanEp = new IPEndPoint(IPAddress.Broadcast, port);
+                IPEndPoint scanEp = new IPEndPoint(broadcastAddress, port);
                 newsock.Send(s, s.Length, scanEp);
             }
         }
