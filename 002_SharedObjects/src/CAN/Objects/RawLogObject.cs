@@ -6,7 +6,7 @@ namespace SharedObjects.CAN.Objects {
 	/// A CAN message
 	/// </summary>
     [Serializable]
-	public class RawLogObject 
+	public class RawLogObject : ISerializable
 	{
 		public long timestamp{get;set;}
         public uint sourceAddress{get;set;}
