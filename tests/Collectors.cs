@@ -11,14 +11,23 @@ namespace Tests
     public class FrameCollector : IDataReceiver
     {
         public BlockingCollection<Frame> frames = new BlockingCollection<Frame>();
+        private ICanCommunicator iCanCommunicator;
 
+        /// <summary>
+        /// A collector given its communicator removes itself from it on its first frame
+        /// </summary>
         public void setCanCommunicator(ICanCommunicator iCanCommunicator)
         {
+            this.iCanCommunicator = iCanCommunicator;
         }
 
         public void receiveData(uint id, byte[] data, ushort flags, ulong res1, ulong res2)
         {
             frames.Add(new Frame { id = id, data = data });
+            if (iCanCommunicator != null)
+            {
+                iCanCommunicator.removeDataReceiver(this);
+            }
         }
 
         /// <summary>

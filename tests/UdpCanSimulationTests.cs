@@ -56,12 +56,15 @@ namespace Tests
         {
             FrameCollector receiver = new FrameCollector();
             FrameCollector removed = new FrameCollector();
+            FrameCollector leaving = new FrameCollector();
             using (UdpCanSimulation a = startSimulation(47303, new FrameCollector()))
             using (UdpCanSimulation b = startSimulation(47303, receiver))
             {
                 b.addDataReceiver(receiver);
                 b.addDataReceiver(removed);
                 b.removeDataReceiver(removed);
+                b.addDataReceiver(leaving);
+                leaving.setCanCommunicator(b);
 
                 a.send(0x1, new byte[] { 0x01 });
                 a.send(0x2, new byte[] { 0x02 });
@@ -69,6 +72,8 @@ namespace Tests
                 Assert.Equal(0x2u, receiver.next().id);
                 // every receiver has been called for the first frame by now
                 Assert.Empty(removed.frames);
+                // removing itself on the receive thread leaves the others their frames
+                Assert.Single(leaving.frames);
             }
         }
     }

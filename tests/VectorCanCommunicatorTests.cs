@@ -15,9 +15,12 @@ namespace Tests
         public void sentFramesReachReceiverWithIdAndPayload()
         {
             FrameCollector receiver = new FrameCollector();
+            FrameCollector leaving = new FrameCollector();
             using (VectorCanCommunicator comm = new VectorCanCommunicator("busReceive", new LogCollector(), 0))
             {
+                comm.addDataReceiver(leaving);
                 comm.addDataReceiver(receiver);
+                leaving.setCanCommunicator(comm);
                 comm.startCan();
 
                 comm.send(0x123, new byte[] { 0x01, 0x02, 0x03 });
@@ -29,6 +32,8 @@ namespace Tests
                 Frame extended = receiver.next();
                 Assert.Equal(0x18DAF110u, extended.id);
                 Assert.Equal(new byte[] { 0x02, 0x10 }, extended.data);
+                // removing itself on the receive thread leaves the others their frames
+                Assert.Single(leaving.frames);
             }
         }
 

@@ -65,12 +65,18 @@ namespace VectorComm
 
         public void addDataReceiver(IDataReceiver iDataReceiver)
         {
-            iDataReceiverList.Add(iDataReceiver);
+            lock (iDataReceiverList)
+            {
+                iDataReceiverList.Add(iDataReceiver);
+            }
         }
 
         public void removeDataReceiver(IDataReceiver iDataReceiver)
         {
-            iDataReceiverList.Remove(iDataReceiver);
+            lock (iDataReceiverList)
+            {
+                iDataReceiverList.Remove(iDataReceiver);
+            }
         }
 
         public void startCan()
@@ -186,7 +192,13 @@ namespace VectorComm
                             byte[] rxdata = new byte[ev.tagData.can_Msg.dlc];
                             Array.Copy(ev.tagData.can_Msg.data, rxdata, ev.tagData.can_Msg.dlc);
 
-                            foreach (IDataReceiver iDataReceiver in iDataReceiverList)
+                            // A copy of the list, so that listeners may be added or removed meanwhile
+                            List<IDataReceiver> receivers;
+                            lock (iDataReceiverList)
+                            {
+                                receivers = new List<IDataReceiver>(iDataReceiverList);
+                            }
+                            foreach (IDataReceiver iDataReceiver in receivers)
                             {
                                 ushort flags = ev.tagData.can_Msg.flags;
                                 ulong res1 = ev.tagData.can_Msg.res1;

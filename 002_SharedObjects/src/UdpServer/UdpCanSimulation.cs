@@ -48,19 +48,25 @@ namespace SharedObjects.UdpServer
         //see interface for documentation
         public void removeDataReceiver(IDataReceiver iDataReceiver)
         {
-            if (iDataReceiverList.Contains(iDataReceiver))
+            lock (iDataReceiverList)
             {
-                iDataReceiverList.Remove(iDataReceiver);
-            }        
+                if (iDataReceiverList.Contains(iDataReceiver))
+                {
+                    iDataReceiverList.Remove(iDataReceiver);
+                }
+            }
         }
 
         //see interface for documentation
         public void addDataReceiver(IDataReceiver iDataReceiver)
         {
-            if (!iDataReceiverList.Contains(iDataReceiver))
+            lock (iDataReceiverList)
             {
-                iDataReceiverList.Add(iDataReceiver);
-            }        
+                if (!iDataReceiverList.Contains(iDataReceiver))
+                {
+                    iDataReceiverList.Add(iDataReceiver);
+                }
+            }
         }
 
         //see interface for documentation
@@ -142,8 +148,14 @@ namespace SharedObjects.UdpServer
                     }
                     byte[] payload = new byte[data.Length - 4];
                     Array.Copy(data, 4, payload, 0, payload.Length);
-                    // Receivers are called on the receive thread, not the UI thread.
-                    foreach (IDataReceiver iDataReceiver in iDataReceiverList)
+                    // Receivers are called on the receive thread, not the UI thread, from a copy of
+                    // the list, so that they may be added or removed meanwhile.
+                    List<IDataReceiver> receivers;
+                    lock (iDataReceiverList)
+                    {
+                        receivers = new List<IDataReceiver>(iDataReceiverList);
+                    }
+                    foreach (IDataReceiver iDataReceiver in receivers)
                     {
                         iDataReceiver.receiveData(id, payload, 0, 0, 0);
                     }
