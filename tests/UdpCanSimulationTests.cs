@@ -76,5 +76,21 @@ namespace Tests
                 Assert.Single(leaving.frames);
             }
         }
+
+        [Fact]
+        public void restartedSimulationReceivesAgain()
+        {
+            FrameCollector receiver = new FrameCollector();
+            using (UdpCanSimulation simulation = startSimulation(47304, receiver))
+            {
+                simulation.send(0x2, new byte[] { 0x02 });
+                Assert.Equal(0x2u, receiver.next().id);
+                simulation.stopCan();
+                simulation.startCan();
+                simulation.send(0x3, new byte[] { 0x03 });
+
+                Assert.Equal(0x3u, receiver.next().id);
+            }
+        }
     }
 }

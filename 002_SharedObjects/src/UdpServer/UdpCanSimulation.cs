@@ -92,6 +92,14 @@ namespace SharedObjects.UdpServer
         //see interface for documentation
         public void startCan()
         {
+            // stopCan closed the socket; a restart binds a new one
+            if (newsock.Client == null)
+            {
+                newsock = new UdpClient();
+                newsock.EnableBroadcast = true;
+                newsock.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                newsock.Client.Bind(ipep);
+            }
             doRun = true;
             rxDataThread = new Thread(rxDataThreadImpl);
             rxDataThread.Start();
@@ -134,7 +142,19 @@ namespace SharedObjects.UdpServer
             {
                 // Receive blocks and returns a new array per datagram, so the 4096-byte buffer
                 // above is replaced.
-                data = newsock.Receive(ref scanEp);
+                try
+                {
+                    data = newsock.Receive(ref scanEp);
+                }
+                catch (SocketException)
+                {
+                    // stopCan closed the socket
+                    break;
+                }
+                catch (ObjectDisposedException)
+                {
+                    break;
+                }
                 // Frames of 4 bytes or fewer are dropped, so an ID with an empty payload is never
                 // delivered.
                 if (data.Length > 4)
