@@ -182,8 +182,9 @@ namespace VectorComm
                 if (result_0 != WaitResult.WAIT_TIMEOUT)
                 {
                     stat = 0; //receive all pending messages
-                    // Drain every queued frame per signal, not just one.
-                    while (stat != XLClass.XLstatus.XL_ERR_QUEUE_IS_EMPTY)
+                    // Drain every queued frame per signal, not just one, until the queue is empty or
+                    // xlReceive fails.
+                    while (stat == XLClass.XLstatus.XL_SUCCESS)
                     {
                         stat = CANDemo_RxChannel.xlReceive(ref ev);
                         if (stat == XLClass.XLstatus.XL_SUCCESS)
