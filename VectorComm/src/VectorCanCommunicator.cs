@@ -17,8 +17,8 @@ namespace VectorComm
     {
         private bool doRun;
 
-        private xlSingleChannelCAN_Port CANDemo_TxChannel; //Transmit port
-        private xlSingleChannelCAN_Port CANDemo_RxChannel; //Receive port
+        private xlSingleChannelCAN_Port txPort; //Transmit port
+        private xlSingleChannelCAN_Port rxPort; //Receive port
 
         private IList<IDataReceiver> iDataReceiverList = new List<IDataReceiver>();
         private ILogging iAppender;
@@ -36,13 +36,13 @@ namespace VectorComm
             dllVersion = string.Empty;
             this.frameSpacing = frameSpacing;
 
-            CANDemo_TxChannel = new xlSingleChannelCAN_Port(name, 0);
-            CANDemo_RxChannel = new xlSingleChannelCAN_Port(name, 1);
+            txPort = new xlSingleChannelCAN_Port(name, 0);
+            rxPort = new xlSingleChannelCAN_Port(name, 1);
 
             
 
             // Only the transmit port is checked here; startCan checks the receive port.
-            if (CANDemo_TxChannel.xlCheckPort() == false)
+            if (txPort.xlCheckPort() == false)
             {
                 throw new Exception("CheckPort failed.");
             }
@@ -82,10 +82,10 @@ namespace VectorComm
         public void startCan()
         {
             // If the receive port check fails, nothing is activated and no receive thread starts.
-            if (CANDemo_RxChannel.xlCheckPort())
+            if (rxPort.xlCheckPort())
             {
-                CANDemo_TxChannel.xlActivate();
-                CANDemo_RxChannel.xlActivate();
+                txPort.xlActivate();
+                rxPort.xlActivate();
 
                 doRun = true;
 
@@ -113,12 +113,12 @@ namespace VectorComm
                 {
                     //time since last tx
                     long nowTicks = DateTime.Now.Ticks;
-                    long dtMS = nowTicks - t0;
+                    long dtTicks = nowTicks - t0;
 
                     // Ticks are 100 ns, so dividing by 10000 gives ms. With frameSpacing 5 and the
                     // last send 2 ms ago, this sleeps 3 ms. The first send has t0 at 0, so it
                     // never waits.
-                    long delayMS = frameSpacing - dtMS / 10000;
+                    long delayMS = frameSpacing - dtTicks / 10000;
 
                     if (delayMS > 0)
                     {
@@ -148,7 +148,7 @@ namespace VectorComm
                             id = id | 0x80000000;
                         }
 
-                        CANDemo_TxChannel.xlTransmit(id, payloadlen, payload64);
+                        txPort.xlTransmit(id, payloadlen, payload64);
                     }
                     else
                     {
@@ -177,16 +177,16 @@ namespace VectorComm
             while (doRun)
             {
                 // The 1000 ms timeout makes the loop recheck doRun at least once a second.
-                WaitResult result_0 = (WaitResult)NativeMethods.WaitForSingleObject((IntPtr)CANDemo_RxChannel.eventHandle, 1000); //waiting on event, the return value contains further information
+                WaitResult waitResult = (WaitResult)NativeMethods.WaitForSingleObject((IntPtr)rxPort.eventHandle, 1000); //waiting on event, the return value contains further information
 
-                if (result_0 != WaitResult.WAIT_TIMEOUT)
+                if (waitResult != WaitResult.WAIT_TIMEOUT)
                 {
                     stat = 0; //receive all pending messages
                     // Drain every queued frame per signal, not just one, until the queue is empty or
                     // xlReceive fails.
                     while (stat == XLClass.XLstatus.XL_SUCCESS)
                     {
-                        stat = CANDemo_RxChannel.xlReceive(ref ev);
+                        stat = rxPort.xlReceive(ref ev);
                         if (stat == XLClass.XLstatus.XL_SUCCESS)
                         {
                             // One copy per frame, and every listener gets the same array.
