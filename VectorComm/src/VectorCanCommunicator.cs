@@ -112,8 +112,7 @@ namespace VectorComm
                 lock (lockObject)
                 {
                     //time since last tx
-                    long nowTicks = DateTime.Now.Ticks;
-                    long dtTicks = nowTicks - t0;
+                    long dtTicks = DateTime.Now.Ticks - t0;
 
                     // Ticks are 100 ns, so dividing by 10000 gives ms. With frameSpacing 5 and the
                     // last send 2 ms ago, this sleeps 3 ms. The first send has t0 at 0, so it
@@ -171,8 +170,8 @@ namespace VectorComm
 
         private void rxDataThreadImpl()
         {
-            vxlapi_NET20.XLClass.xl_event ev = new XLClass.xl_event();
-            XLClass.XLstatus stat = (XLClass.XLstatus)0;
+            XLClass.xl_event ev = new XLClass.xl_event();
+            XLClass.XLstatus stat = XLClass.XLstatus.XL_SUCCESS;
 
             while (doRun)
             {
@@ -181,7 +180,7 @@ namespace VectorComm
 
                 if (waitResult != WaitResult.WAIT_TIMEOUT)
                 {
-                    stat = 0; //receive all pending messages
+                    stat = XLClass.XLstatus.XL_SUCCESS; //receive all pending messages
                     // Drain every queued frame per signal, not just one, until the queue is empty or
                     // xlReceive fails.
                     while (stat == XLClass.XLstatus.XL_SUCCESS)
@@ -201,13 +200,9 @@ namespace VectorComm
                             }
                             foreach (IDataReceiver iDataReceiver in receivers)
                             {
-                                ushort flags = ev.tagData.can_Msg.flags;
-                                ulong res1 = ev.tagData.can_Msg.res1;
-                                ulong res2 = ev.tagData.can_Msg.res2;
-
                                 // Strips the extended-id bit set on send, so listeners see the
                                 // plain id.
-                                iDataReceiver.receiveData(ev.tagData.can_Msg.id & 0x7FFFFFFF, rxdata, flags, res1, res2);
+                                iDataReceiver.receiveData(ev.tagData.can_Msg.id & 0x7FFFFFFF, rxdata, ev.tagData.can_Msg.flags, ev.tagData.can_Msg.res1, ev.tagData.can_Msg.res2);
                             }
                         }
                     }
