@@ -84,8 +84,8 @@ namespace SharedObjects.UdpServer
                 Array.Copy(payload, 0, s, 4, payload.Length);
                 // Sending to the broadcast address also delivers the frame back to this socket, so
                 // receivers get their own sends too.
-                IPEndPoint scanEp = new IPEndPoint(broadcastAddress, port);
-                newsock.Send(s, s.Length, scanEp);
+                IPEndPoint broadcastEp = new IPEndPoint(broadcastAddress, port);
+                newsock.Send(s, s.Length, broadcastEp);
             }
         }
 
@@ -137,14 +137,14 @@ namespace SharedObjects.UdpServer
         private void rxDataThreadImpl() 
         {
             byte[] data = new byte[4096];
-            IPEndPoint scanEp = new IPEndPoint(IPAddress.Any, port);
+            IPEndPoint remoteEp = new IPEndPoint(IPAddress.Any, port);
             while (doRun)
             {
                 // Receive blocks and returns a new array per datagram, so the 4096-byte buffer
                 // above is replaced.
                 try
                 {
-                    data = newsock.Receive(ref scanEp);
+                    data = newsock.Receive(ref remoteEp);
                 }
                 catch (SocketException)
                 {
