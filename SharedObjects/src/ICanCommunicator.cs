@@ -34,7 +34,7 @@ namespace SharedObjects
         void send(uint id, byte[] payload);
 
         /// <summary>
-        /// Starts cummunication
+        /// Starts communication
         /// </summary>
         void startCan();
 

@@ -51,7 +51,7 @@ namespace SharedObjects
         }
 
         /// <summary>
-        /// Converts an byte array to a string
+        /// Converts a byte array to a string
         /// </summary>
         /// <param name="data">The payload</param>
         /// <param name="startindex">Usually, you do not need the first bytes cause they contain a length indicator</param>
